@@ -1,0 +1,6 @@
+namespace PictureUpload {
+    
+    
+    public partial class PictureUpload {
+    }
+}
