@@ -14,7 +14,7 @@ namespace PictureUpload
         public SqlSugarClient sugarDB { get; set; }
         protected void Application_Start(object sender, EventArgs e)
         {
-            SqlHelper.ConnectionString = "Password=<password>;Persist Security Info=True;User ID=sa;Initial Catalog=Demo;Data Source=db-server.example\\SQLEXPRESS";
+            SqlHelper.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["PictureUpload"].ConnectionString;
             var db = new SqlSugarClient(new ConnectionConfig()
             {
                 ConnectionString = SqlHelper.ConnectionString,//连接字符串

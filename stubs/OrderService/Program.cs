@@ -1,0 +1,83 @@
+// Stand-in for the company's SOAP order service (contract IService at http://tempuri.org/), served
+// at http://localhost:62419/Service.svc on HttpListener. It answers the two operations that the
+// site calls from the orders data file, and records each receipt in a file.
+//   mono OrderService.exe [orders.json] [receipts.txt]
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace OrderService
+{
+    static class Program
+    {
+        static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
+        static readonly XNamespace Tempuri = "http://tempuri.org/";
+        static readonly XNamespace Contract = "http://schemas.datacontract.org/2004/07/";
+
+        static void Main(string[] args)
+        {
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+            string ordersFile = args.Length > 0 ? args[0] : Path.Combine(baseDir, "orders.json");
+            string receiptsFile = args.Length > 1 ? args[1] : Path.Combine(baseDir, "receipts.txt");
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:62419/");
+            listener.Start();
+            Console.WriteLine("Order service at http://localhost:62419/Service.svc");
+            while (true)
+            {
+                HttpListenerContext ctx = listener.GetContext();
+                try
+                {
+                    string answer = Answer(ctx.Request, JArray.Parse(File.ReadAllText(ordersFile)), receiptsFile);
+                    Reply(ctx.Response, answer == null ? 400 : 200, answer ?? "unknown operation");
+                }
+                catch (Exception ex)
+                {
+                    Reply(ctx.Response, 500, ex.Message);
+                }
+            }
+        }
+
+        static string Answer(HttpListenerRequest request, JArray orders, string receiptsFile)
+        {
+            if (!request.Url.AbsolutePath.Equals("/Service.svc", StringComparison.OrdinalIgnoreCase))
+                return null;
+            string action = (request.Headers["SOAPAction"] ?? "").Trim('"');
+            XElement call = XDocument.Load(request.InputStream).Root.Element(Soap + "Body").Elements().First();
+            Func<string, string> arg = name => (string)call.Element(Tempuri + name) ?? "";
+            if (action == "http://tempuri.org/IService/Query_DPORDER_Info_By_Scan_DOID")
+            {
+                var found = new JArray(orders.Where(o => (string)o["DO_ID"] == arg("DO_ID")));
+                return Envelope(new XElement(Tempuri + "Query_DPORDER_Info_By_Scan_DOIDResponse",
+                    new XElement(Tempuri + "Query_DPORDER_Info_By_Scan_DOIDResult", found.ToString(Newtonsoft.Json.Formatting.None))));
+            }
+            if (action == "http://tempuri.org/IService/Upload_Delivery_Receipt_Files")
+            {
+                bool known = orders.Any(o => (string)o["DO_ID"] == arg("DO_ID") && (string)o["Delivery_ID"] == arg("Delivery_ID"));
+                File.AppendAllText(receiptsFile, string.Join("\t", arg("HR_ID"), arg("Bu_ID"), arg("DO_ID"), arg("FilePathName"), arg("Delivery_ID"), known ? "true" : "false") + "\n");
+                return Envelope(new XElement(Tempuri + "Upload_Delivery_Receipt_FilesResponse",
+                    new XElement(Tempuri + "Upload_Delivery_Receipt_FilesResult", new XAttribute(XNamespace.Xmlns + "a", Contract),
+                        new XElement(Contract + "Result", known ? "true" : "false"))));
+            }
+            return null;
+        }
+
+        static string Envelope(XElement response)
+        {
+            return new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "s", Soap), new XElement(Soap + "Body", response)).ToString(SaveOptions.DisableFormatting);
+        }
+
+        static void Reply(HttpListenerResponse response, int status, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            response.StatusCode = status;
+            response.ContentType = "text/xml; charset=utf-8";
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+    }
+}
