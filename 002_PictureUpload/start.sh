@@ -35,8 +35,9 @@ http {
 }
 CONF
 export MONO_IOMAP=all
-trap 'kill $(jobs -p) 2>/dev/null' EXIT
-mono "$here/../stubs/OrderService/bin/Debug/net48/OrderService.exe" &
+trap 'kill $(jobs -p) 2>/dev/null; exit' EXIT INT TERM
+stub=$here/../stubs/OrderService
+mono "$stub/bin/Debug/net48/OrderService.exe" "$stub/orders.json" &
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fastcgi_port &
 nginx -c "$run/nginx.conf" -g 'daemon off;' &
 echo "Site at http://127.0.0.1:$port/LoginPage.aspx"

@@ -5,6 +5,9 @@ using System.Text;
 using System.Threading;
 using Xunit;
 
+// The tests share the log file, the default proxy and VisualLogger's form, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CoreLibrary.Tests
 {
     /// <summary>

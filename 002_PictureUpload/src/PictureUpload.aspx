@@ -40,9 +40,9 @@
             }
         }
         function upload() {
+            // scanUid goes with its cookie, which the handler reads through Request.Params.
             var data = new FormData();
             data.append('action', 'upload');
-            data.append('scanUid', cookie('scanUid'));
             data.append('TrackNo', order.TrackNo);
             data.append('Delivery_ID', order.Delivery_ID);
             var files = document.getElementById('files').files;

@@ -1,7 +1,7 @@
 // Stand-in for the company's SOAP order service (contract IService at http://tempuri.org/), served
 // at http://localhost:62419/Service.svc on HttpListener. It answers the two operations that the
 // site calls from the orders data file, and records each receipt in a file.
-//   mono OrderService.exe [orders.json] [receipts.txt]
+//   mono OrderService.exe orders.json [receipts.txt]
 using System;
 using System.IO;
 using System.Linq;
@@ -20,9 +20,8 @@ namespace OrderService
 
         static void Main(string[] args)
         {
-            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string ordersFile = args.Length > 0 ? args[0] : Path.Combine(baseDir, "orders.json");
-            string receiptsFile = args.Length > 1 ? args[1] : Path.Combine(baseDir, "receipts.txt");
+            string ordersFile = args[0];
+            string receiptsFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "receipts.txt");
             var listener = new HttpListener();
             listener.Prefixes.Add("http://localhost:62419/");
             listener.Start();
