@@ -117,7 +117,7 @@ namespace PictureUpload.Tests
         public void PlainPagesOpenAndHelloPostsBack()
         {
             Assert.Contains("请扫描送货单上的二维码", _site.Http.GetStringAsync(Site.Url + "GuideDOID.aspx").Result);
-            Assert.Contains("action=login", _site.Http.GetStringAsync(Site.Url + "LoginPage.aspx").Result.Replace("action: 'login'", "action=login"));
+            Assert.Contains("action: 'login'", _site.Http.GetStringAsync(Site.Url + "LoginPage.aspx").Result);
             string page = _site.Http.GetStringAsync(Site.Url + "WebForm1.aspx").Result;
             var fields = Regex.Matches(page, "type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]+\" value=\"([^\"]*)\"").Cast<Match>()
                 .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, HttpUtility.HtmlDecode(m.Groups[2].Value))).ToList();
