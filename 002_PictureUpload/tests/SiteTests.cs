@@ -100,9 +100,9 @@ namespace PictureUpload.Tests
         public void QueriesAnswerFromTheDatabase()
         {
             _site.Sql("INSERT INTO DP_Error_List (Name) VALUES (@p0)", "  error" + _unique + " ");
-            var facility = _site.Sql("INSERT INTO Customer_Facility (CF_Chinese_Name) VALUES ('仓库" + _unique + "'); SELECT last_insert_rowid()");
+            var facility = _site.Sql("INSERT INTO Customer_Facility (CF_Chinese_Name) VALUES (@p0); SELECT last_insert_rowid()", "仓库" + _unique);
             _site.Sql("INSERT INTO DP_Order (TrackNo, CF_ID, Delivery_Date, Arrive_Date) VALUES (@p0, @p1, '2026-01-02', '2026-01-05')", "T" + _unique, facility);
-            _site.Sql("INSERT INTO UploadFile (FileName, FilePath) VALUES (@p0, '/x/" + _unique + "')", "file" + _unique);
+            _site.Sql("INSERT INTO UploadFile (FileName, FilePath) VALUES (@p0, @p1)", "file" + _unique, "/x/" + _unique);
 
             JArray status = (JArray)JObject.Parse(_site.Post("action", "queryReceiveStatus"))["data"];
             Assert.Equal("---请选择---", (string)status[0]["Name"]);

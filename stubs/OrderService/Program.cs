@@ -1,7 +1,7 @@
 // Stand-in for the company's SOAP order service (contract IService at http://tempuri.org/), served
 // at http://localhost:62419/Service.svc on HttpListener. It answers the two operations that the
 // site calls from the orders data file, and records each receipt in a file.
-//   mono OrderService.exe orders.json [receipts.txt]
+//   mono OrderService.exe orders.json   (receipts go to receipts.txt beside the program)
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace OrderService
         static void Main(string[] args)
         {
             string ordersFile = args[0];
-            string receiptsFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "receipts.txt");
+            string receiptsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "receipts.txt");
             var listener = new HttpListener();
             listener.Prefixes.Add("http://localhost:62419/");
             listener.Start();
@@ -56,11 +56,11 @@ namespace OrderService
             }
             if (action == "http://tempuri.org/IService/Upload_Delivery_Receipt_Files")
             {
-                bool known = orders.Any(o => (string)o["DO_ID"] == arg("DO_ID") && (string)o["Delivery_ID"] == arg("Delivery_ID"));
-                File.AppendAllText(receiptsFile, string.Join("\t", arg("HR_ID"), arg("Bu_ID"), arg("DO_ID"), arg("FilePathName"), arg("Delivery_ID"), known ? "true" : "false") + "\n");
+                string result = orders.Any(o => (string)o["DO_ID"] == arg("DO_ID") && (string)o["Delivery_ID"] == arg("Delivery_ID")) ? "true" : "false";
+                File.AppendAllText(receiptsFile, string.Join("\t", arg("HR_ID"), arg("Bu_ID"), arg("DO_ID"), arg("FilePathName"), arg("Delivery_ID"), result) + "\n");
                 return Envelope(new XElement(Tempuri + "Upload_Delivery_Receipt_FilesResponse",
                     new XElement(Tempuri + "Upload_Delivery_Receipt_FilesResult", new XAttribute(XNamespace.Xmlns + "a", Contract),
-                        new XElement(Contract + "Result", known ? "true" : "false"))));
+                        new XElement(Contract + "Result", result))));
             }
             return null;
         }
