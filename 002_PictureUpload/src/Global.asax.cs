@@ -33,11 +33,11 @@ namespace PictureUpload
             var cfg = cfgList.Find(x => x.Param == "ReleaseWebsite");
             var cfgOuter = cfgList.Find(x => x.Param == "WebserviceOuter");
             var cfgInner = cfgList.Find(x => x.Param == "WebserviceInner");
-            if (!string.IsNullOrEmpty(cfgOuter.ParamValue))
+            if (!string.IsNullOrEmpty(cfgOuter?.ParamValue))
             {
                 FileUpload.url = cfgOuter.ParamValue;
             }
-            if(!string.IsNullOrEmpty(cfg.ParamValue))
+            if(!string.IsNullOrEmpty(cfg?.ParamValue))
             {
                 FileUpload.LoclFilePath = cfg.ParamValue + "/UploadFiles/";
             }

@@ -6,6 +6,7 @@ using System;
 using System.Data.SqlClient;
 using System.IO;
 using System.Net;
+using System.Security;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -20,6 +21,7 @@ namespace PictureUpload
         private string action;
         string templateError = "{{\"action\":\"{0}\",\"success\":\"false\",\"errorinfo\":\"{1}\",\"data\":[]}}";
         string templateOK = "{{\"action\":\"{0}\",\"success\":\"true\",\"errorinfo\":\"\",\"data\":{1} }}";
+        string[] imageExtensions = { "jpg", "jpeg", "png", "gif", "bmp", "webp", "heic", "heif" };
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ContentType = "text/plain";//解决乱码
@@ -151,19 +153,20 @@ namespace PictureUpload
                     Directory.CreateDirectory(savePath);
                 }
 
+                int sendBackDOID = Convert.ToInt32(scanUid);
                 int ExistCount = PicUploadBLL.GetUploadedFileCount(scanUid);
                 for (int i = 0; i < files.Count; i++)
                 {
                     string extension = files[i].FileName.Substring(files[i].FileName.LastIndexOf('.') + 1); // 获取上传图片类型
                     string fileName = TrackNo + "-" + (ExistCount + i + 1).ToString() + "." + extension;
                     string filePath = Path.GetFullPath(Path.Combine(savePath, fileName));
-                    if (!string.Equals(Path.GetDirectoryName(filePath), Path.GetFullPath(savePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                    if (Array.IndexOf(this.imageExtensions, extension.ToLower()) < 0 || !string.Equals(Path.GetDirectoryName(filePath), Path.GetFullPath(savePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                     {
                         return string.Format(this.templateError, this.action, "请求异常！上传文件名无效！");
                     }
                     files[i].SaveAs(filePath);
 
-                    PicUploadBLL.InsetFileInfo(files[i].FileName, fileName, filePath, Convert.ToInt32(scanUid));
+                    PicUploadBLL.InsetFileInfo(files[i].FileName, fileName, filePath, sendBackDOID);
                    var localPicPath= Model.FileUpload.LoclFilePath + fileName;
                     string requestxml = string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
                                             <soap:Envelope xmlns:soap=""http://schemas.xmlsoap.org/soap/envelope/"">
@@ -176,7 +179,7 @@ namespace PictureUpload
                                                   <Delivery_ID>{4}</Delivery_ID>
                                                 </Upload_Delivery_Receipt_Files>
                                               </soap:Body>
-                                            </soap:Envelope>", FileUpload.UploadAccountID, FileUpload.UploadBuID, scanUid, localPicPath, Delivery_ID);
+                                            </soap:Envelope>", FileUpload.UploadAccountID, FileUpload.UploadBuID, SecurityElement.Escape(scanUid), SecurityElement.Escape(localPicPath), SecurityElement.Escape(Delivery_ID));
                     result = this.XmlHttprequest("FileUpload", Model.FileUpload.url, requestxml);//上传文件保存到数据库里
                     if (!String.IsNullOrEmpty(result))
                     {
@@ -186,7 +189,7 @@ namespace PictureUpload
             }
             catch (Exception ex)
             {
-                result = string.Format(this.templateError, this.action, ex.Message);
+                result = string.Format(this.templateError, this.action, HttpUtility.JavaScriptStringEncode(ex.Message));
             }
             if (string.IsNullOrEmpty(result))
             {
@@ -233,8 +236,12 @@ namespace PictureUpload
                             string resultValue = resultNode.InnerText;
                             if (resultValue != "true")
                             {
-                                responseresult = string.Format(this.templateError, action, "文件上传失败！请联系IT检查原因！" + result);
+                                responseresult = string.Format(this.templateError, action, HttpUtility.JavaScriptStringEncode("文件上传失败！请联系IT检查原因！" + result));
                             }
+                        }
+                        else
+                        {
+                            responseresult = string.Format(this.templateError, action, HttpUtility.JavaScriptStringEncode("文件上传失败！请联系IT检查原因！" + result));
                         }
                     }
                     else

@@ -4,11 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
+using PictureUpload.Model;
+using SqlSugar;
 using Xunit;
 
 namespace PictureUpload.Tests
@@ -149,16 +152,18 @@ namespace PictureUpload.Tests
             Assert.Equal("二维码识别失败！请重新扫描二维码！", OrderPageCookies("")["errorinfo"]);
         }
 
-        private string Upload(string deliveryId, params string[] fileNames)
+        private string Upload(string trackNo, string deliveryId, params string[] fileNames)
         {
             // As the order page posts it: scanUid goes with its cookie.
-            var form = new MultipartFormDataContent { { new StringContent("upload"), "action" }, { new StringContent("TR1002"), "TrackNo" }, { new StringContent(deliveryId), "Delivery_ID" } };
+            var form = new MultipartFormDataContent { { new StringContent("upload"), "action" }, { new StringContent(trackNo), "TrackNo" }, { new StringContent(deliveryId), "Delivery_ID" } };
             foreach (var name in fileNames)
                 form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "file" + name, name);
             var request = new HttpRequestMessage(HttpMethod.Post, Site.Url + "UploadHandler.ashx") { Content = form };
             request.Headers.Add("Cookie", "scanUid=1002");
             return _site.Http.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
+
+        private const string UploadOk = "{\"action\":\"upload\",\"success\":\"true\",\"errorinfo\":\"\",\"data\":[] }";
 
         [Fact]
         public void UploadSavesRecordsAndReportsEachPhoto()
@@ -167,7 +172,7 @@ namespace PictureUpload.Tests
             string saved = Path.Combine(_site.Root, "002_PictureUpload/src/UploadFiles/");
             int before = Convert.ToInt32(_site.Sql("SELECT count(1) FROM UploadFile WHERE SendBackDOID = 1002"));
 
-            Assert.Equal("{\"action\":\"upload\",\"success\":\"true\",\"errorinfo\":\"\",\"data\":[] }", Upload("5002", "a.jpg", "b.png"));
+            Assert.Equal(UploadOk, Upload("TR1002", "5002", "a.jpg", "b.png"));
             string first = "TR1002-" + (before + 1) + ".jpg", second = "TR1002-" + (before + 2) + ".png";
             Assert.True(File.Exists(saved + first) && File.Exists(saved + second));
             Assert.Equal("b.png", _site.Sql("SELECT FileName FROM UploadFile WHERE ReFileName = @p0 AND SendBackDOID = 1002 AND Source = 'PictureUpload'", second));
@@ -175,10 +180,42 @@ namespace PictureUpload.Tests
             Assert.Contains("60394\t81\t1002\thttp://127.0.0.1:8080/UploadFiles/" + second + "\t5002\ttrue", File.ReadAllText(receipts));
             Assert.True(File.Exists(Path.Combine(_site.Root, "002_PictureUpload/src/log/performance_log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt")));
 
-            Assert.Equal("请求异常！程序未接收到上传文件！", (string)JObject.Parse(Upload("5002"))["errorinfo"]);
-            string refused = Upload("5999", "c.jpg");
-            Assert.StartsWith("{\"action\":\"FileUpload\",\"success\":\"false\",\"errorinfo\":\"文件上传失败！", refused);
+            // A track number with an ampersand reaches the order service as written.
+            Assert.Equal(UploadOk, Upload("TR&1002", "5002", "c.jpg"));
+            Assert.Contains("\t1002\thttp://127.0.0.1:8080/UploadFiles/TR&1002-" + (before + 3) + ".jpg\t5002\ttrue", File.ReadAllText(receipts));
+        }
+
+        [Fact]
+        public void UploadReportsEachFailureAsJson()
+        {
+            Assert.Equal("请求异常！程序未接收到上传文件！", (string)JObject.Parse(Upload("TR1002", "5002"))["errorinfo"]);
+            string refused = (string)JObject.Parse(Upload("TR1002", "5999", "c.jpg"))["errorinfo"];
+            Assert.StartsWith("文件上传失败！", refused);
             Assert.Contains("<a:Result>false</a:Result>", refused);
+            // The service answers a Delivery_ID that is no number with a fault, which has no Result.
+            JObject fault = JObject.Parse(Upload("TR1002", "", "d.jpg"));
+            Assert.Equal("false", (string)fault["success"]);
+            Assert.Contains("<faultstring>", (string)fault["errorinfo"]);
+
+            int count = Convert.ToInt32(_site.Sql("SELECT count(1) FROM UploadFile WHERE SendBackDOID = 1002"));
+            Assert.Equal("请求异常！上传文件名无效！", (string)JObject.Parse(Upload("TR1002", "5002", "page.aspx"))["errorinfo"]);
+            Assert.False(File.Exists(Path.Combine(_site.Root, "002_PictureUpload/src/UploadFiles/TR1002-" + (count + 1) + ".aspx")));
+        }
+
+        [Fact]
+        public void StartTakesTheServiceAddressWithoutAReleaseWebsiteRow()
+        {
+            string database = Path.Combine(Path.GetTempPath(), "config" + _unique + ".db");
+            using (var connection = new SqliteConnection("Data Source=" + database))
+            {
+                connection.Open();
+                new SqliteCommand(File.ReadAllText(Path.Combine(_site.Root, "002_PictureUpload/src/App_Data/schema.sql"))
+                    + "DELETE FROM WebsiteConfig WHERE Param = 'ReleaseWebsite';", connection).ExecuteNonQuery();
+            }
+            var global = new Global { sugarDB = new SqlSugarClient(new ConnectionConfig { ConnectionString = "Data Source=" + database }) };
+            typeof(Global).GetMethod("InitWebConfig", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(global, null);
+            Assert.Equal("http://localhost:62419/Service.svc", FileUpload.url);
+            File.Delete(database);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the company's SOAP order service (contract IService at http://tempuri.org/), served
 // at http://localhost:62419/Service.svc on HttpListener. It answers the two operations that the
-// site calls from the orders data file, and records each receipt in a file.
+// site calls from the orders data file, and records each receipt in a file. DO_ID and Delivery_ID
+// are integers in its contract; a call it cannot read gets a SOAP fault.
 //   mono OrderService.exe orders.json   (receipts go to receipts.txt beside the program)
 using System;
 using System.IO;
@@ -36,7 +37,8 @@ namespace OrderService
                 }
                 catch (Exception ex)
                 {
-                    Reply(ctx.Response, 500, ex.Message);
+                    // As the service does, a call it cannot read is answered with a SOAP fault.
+                    Reply(ctx.Response, 500, Envelope(new XElement(Soap + "Fault", new XElement("faultcode", "s:Client"), new XElement("faultstring", ex.Message))));
                 }
             }
         }
@@ -56,7 +58,8 @@ namespace OrderService
             }
             if (action == "http://tempuri.org/IService/Upload_Delivery_Receipt_Files")
             {
-                string result = orders.Any(o => (string)o["DO_ID"] == arg("DO_ID") && (string)o["Delivery_ID"] == arg("Delivery_ID")) ? "true" : "false";
+                int doId = int.Parse(arg("DO_ID")), deliveryId = int.Parse(arg("Delivery_ID"));
+                string result = orders.Any(o => (int)o["DO_ID"] == doId && (int)o["Delivery_ID"] == deliveryId) ? "true" : "false";
                 File.AppendAllText(receiptsFile, string.Join("\t", arg("HR_ID"), arg("Bu_ID"), arg("DO_ID"), arg("FilePathName"), arg("Delivery_ID"), result) + "\n");
                 return Envelope(new XElement(Tempuri + "Upload_Delivery_Receipt_FilesResponse",
                     new XElement(Tempuri + "Upload_Delivery_Receipt_FilesResult", new XAttribute(XNamespace.Xmlns + "a", Contract),
