@@ -179,7 +179,7 @@ namespace PictureUpload
                                                   <Delivery_ID>{4}</Delivery_ID>
                                                 </Upload_Delivery_Receipt_Files>
                                               </soap:Body>
-                                            </soap:Envelope>", FileUpload.UploadAccountID, FileUpload.UploadBuID, SecurityElement.Escape(scanUid), SecurityElement.Escape(localPicPath), SecurityElement.Escape(Delivery_ID));
+                                            </soap:Envelope>", FileUpload.UploadAccountID, FileUpload.UploadBuID, sendBackDOID, SecurityElement.Escape(localPicPath), SecurityElement.Escape(Delivery_ID));
                     result = this.XmlHttprequest("FileUpload", Model.FileUpload.url, requestxml);//上传文件保存到数据库里
                     if (!String.IsNullOrEmpty(result))
                     {
@@ -231,15 +231,8 @@ namespace PictureUpload
                         XmlNode resultNode = xmlDoc.SelectSingleNode("/s:Envelope/s:Body/temp:Upload_Delivery_Receipt_FilesResponse/temp:Upload_Delivery_Receipt_FilesResult/a:Result", nsmgr);
 
                         // 检查是否找到节点并获取其值
-                        if (resultNode != null)
-                        {
-                            string resultValue = resultNode.InnerText;
-                            if (resultValue != "true")
-                            {
-                                responseresult = string.Format(this.templateError, action, HttpUtility.JavaScriptStringEncode("文件上传失败！请联系IT检查原因！" + result));
-                            }
-                        }
-                        else
+                        string resultValue = resultNode?.InnerText;
+                        if (resultValue != "true")
                         {
                             responseresult = string.Format(this.templateError, action, HttpUtility.JavaScriptStringEncode("文件上传失败！请联系IT检查原因！" + result));
                         }
