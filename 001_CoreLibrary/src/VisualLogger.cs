@@ -46,9 +46,6 @@ namespace CoreLibrary
         /// </summary>
         public static void LogMsg(string msg, LogLevel level, bool fileLog = true)
         {
-            MethodInvoker doAction = null;
-
-            string newMessage = msg;
             Color color = Color.Black;
             switch (level)
             {
@@ -67,7 +64,7 @@ namespace CoreLibrary
             {
                 // Invoke blocks the calling thread until the UI thread has run this delegate, so a
                 // UI thread that is waiting on the caller would deadlock here.
-                InvokeForm.Invoke(doAction = () =>
+                InvokeForm.Invoke(new MethodInvoker(() =>
                 {
                     // At 5000 lines the box is wiped entirely rather than trimmed, so it stays
                     // bounded.
@@ -76,17 +73,17 @@ namespace CoreLibrary
                         RichBox.Clear();
                     }
 
-                    AppendText(RichBox, newMessage + Environment.NewLine, color);
+                    AppendText(RichBox, msg + Environment.NewLine, color);
                     RichBox.SelectionStart = RichBox.Text.Length;
                     RichBox.ScrollToCaret();
                     // Refresh forces a repaint so that lines appear even while the UI thread is
                     // busy in a long operation.
                     InvokeForm.Refresh();
-                });
+                }));
             }
 
             if (fileLog)
-                Logger.LogMsg(newMessage);
+                Logger.LogMsg(msg);
         }
 
         /// <summary>
