@@ -39,7 +39,7 @@ namespace PictureUpload
             }
             if(!string.IsNullOrEmpty(cfg?.ParamValue))
             {
-                FileUpload.LoclFilePath = cfg.ParamValue + "/UploadFiles/";
+                FileUpload.LocalFilePath = cfg.ParamValue + "/UploadFiles/";
             }
            
         }

@@ -39,7 +39,7 @@ namespace PictureUpload
 
                     break;
                 case "queryuploadlist":
-                    result = this.Queryuploadlist(context);
+                    result = this.QueryUploadList(context);
 
                     break;
                 case "queryReceiveStatus":
@@ -109,7 +109,7 @@ namespace PictureUpload
             }
             return result;
         }
-        private string Queryuploadlist(HttpContext context)
+        private string QueryUploadList(HttpContext context)
         {
 
 
@@ -166,8 +166,8 @@ namespace PictureUpload
                     }
                     files[i].SaveAs(filePath);
 
-                    PicUploadBLL.InsetFileInfo(files[i].FileName, fileName, filePath, sendBackDOID);
-                   var localPicPath= Model.FileUpload.LoclFilePath + fileName;
+                    PicUploadBLL.InsertFileInfo(files[i].FileName, fileName, filePath, sendBackDOID);
+                   var localPicPath= Model.FileUpload.LocalFilePath + fileName;
                     string requestxml = string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
                                             <soap:Envelope xmlns:soap=""http://schemas.xmlsoap.org/soap/envelope/"">
                                               <soap:Body>
@@ -256,14 +256,14 @@ namespace PictureUpload
                 return responseresult;
             }
         }
-        public static void LogExecutionTime(string filePath, string useragent, string plantform, string secchua, string errorMessage = null)
+        public static void LogExecutionTime(string filePath, string useragent, string platform, string secchua, string errorMessage = null)
         {
             try
             {
                 using (StreamWriter writer = new StreamWriter(filePath, true))
                 {
                     // 构造日志内容
-                    string logContent = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} || {plantform} || {secchua} ||\r\n{useragent}";
+                    string logContent = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} || {platform} || {secchua} ||\r\n{useragent}";
                     if (!string.IsNullOrEmpty(errorMessage))
                     {
                         logContent += $" | 错误: {errorMessage}";

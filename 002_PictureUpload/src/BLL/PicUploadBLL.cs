@@ -13,9 +13,9 @@ namespace PictureUpload.BLL
         /// <param name="refileName"></param>
         /// <param name="savePath"></param>
         /// <param name="ScanDOID">二维码变换后的Uid</param>
-        public static void InsetFileInfo(string fileName, string refileName, string savePath, int ScanDOID)
+        public static void InsertFileInfo(string fileName, string refileName, string savePath, int ScanDOID)
         {
-            PicUploadDAL.InsetFileInfo(fileName, refileName, savePath, ScanDOID);
+            PicUploadDAL.InsertFileInfo(fileName, refileName, savePath, ScanDOID);
         }
 
         public static DataTable QueryUploadList()
@@ -41,9 +41,9 @@ namespace PictureUpload.BLL
             return PicUploadDAL.GetUploadedFileCount(scanUid);
         }
 
-        public static void InintWebSiteConfig(string tyep)
+        public static void InitWebSiteConfig(string type)
         {
-            var dt = PicUploadDAL.GetWebStieConfig("PictureUpload");
+            var dt = PicUploadDAL.GetWebSiteConfig("PictureUpload");
         }
     }
 }

@@ -10,7 +10,7 @@ namespace PictureUpload.DAL
     public class PicUploadDAL
     {
 
-        public static void InsetFileInfo(string fileName, string refileName, string savePath, int scanUid)
+        public static void InsertFileInfo(string fileName, string refileName, string savePath, int scanUid)
         {
             string sqlStr = @"INSERT INTO UploadFile(FileName,ReFileName,FilePath,InsertTime,Source,SendBackDOID) 
                                         values(@FileName,@ReFileName,@FilePath,CONVERT(nvarchar(20),GETDATE(),120),'PictureUpload',@SendBackDOID);";
@@ -25,7 +25,7 @@ namespace PictureUpload.DAL
         /// </summary>
         /// <param name="type">网站设置的类型 例如 PictureUpload 或者 完工POD</param>
         /// <returns></returns>
-        public static DataTable GetWebStieConfig(string type)
+        public static DataTable GetWebSiteConfig(string type)
         {
             var sql = $"select Param,ParamValue from WebsiteConfig where Type=@Type";
             var par = new SqlParameter("@Type", SqlDbType.NVarChar);

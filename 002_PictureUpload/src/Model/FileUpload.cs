@@ -5,8 +5,8 @@ namespace PictureUpload.Model
     public class FileUpload
     {
         public  static string url { get; set; }
-        public static string LoclFilePath { get; set; }
-        public static string urlLoacl { get; set; } = @"http://localhost:62419/Service.svc";
+        public static string LocalFilePath { get; set; }
+        public static string urlLocal { get; set; } = @"http://localhost:62419/Service.svc";
         public static  int UploadAccountID { get { return  60394; } }
         public static int UploadBuID { get { return 81; } }
         public class WebsiteConfig
