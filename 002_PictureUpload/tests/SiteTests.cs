@@ -177,7 +177,7 @@ namespace PictureUpload.Tests
             Assert.True(File.Exists(saved + first) && File.Exists(saved + second));
             Assert.Equal("b.png", _site.Sql("SELECT FileName FROM UploadFile WHERE ReFileName = @p0 AND SendBackDOID = 1002 AND Source = 'PictureUpload'", second));
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", (string)_site.Sql("SELECT InsertTime FROM UploadFile WHERE ReFileName = @p0", first));
-            Assert.Contains("60394\t81\t1002\thttp://127.0.0.1:8080/UploadFiles/" + second + "\t5002\ttrue", File.ReadAllText(receipts));
+            Assert.Contains(FileUpload.UploadAccountID + "\t" + FileUpload.UploadBuID + "\t1002\thttp://127.0.0.1:8080/UploadFiles/" + second + "\t5002\ttrue", File.ReadAllText(receipts));
             Assert.True(File.Exists(Path.Combine(_site.Root, "002_PictureUpload/src/log/performance_log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt")));
 
             // A track number with an ampersand reaches the order service as written.
